@@ -48,10 +48,10 @@ namespace SafeCP.Tests
                     Assert.Equal(new[] { "adir", "bdir", "alpha.bin", "photo.jpg", "zeta.txt" }, children.Select(n => n.Name));
                     Assert.Equal(root.Directories.Count + 3, root.Children.Count);
 
-                    var nested = children[0];
-                    nested.EnsureChildrenLoaded();
-                    Assert.Equal(new[] { "nested", "note.txt" }, nested.Children.Select(n => n.Name));
-                    nested = nested.Children[0];
+                    var adir = children[0];
+                    adir.EnsureChildrenLoaded();
+                    Assert.Equal(new[] { "nested", "note.txt" }, adir.Children.Select(n => n.Name));
+                    var nested = adir.Children[0];
                     nested.EnsureChildrenLoaded();
                     Assert.Equal(@"\" + root.Name + @"\adir\nested\deep.txt", Assert.Single(nested.Children).Path);
 
