@@ -1,6 +1,7 @@
 using SafeCP.Core;
 using System;
 using System.CodeDom.Compiler;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Principal;
@@ -25,7 +26,14 @@ namespace SafeCP
 					FileName = currentProcess.MainModule.FileName,
 					Verb = "runas"
 				};
-				Process.Start(startInfo);
+				try
+				{
+					Process.Start(startInfo);
+				}
+				catch (Win32Exception)
+				{
+					// The user declined the elevation prompt.
+				}
 				Shutdown();
 			}
 		}

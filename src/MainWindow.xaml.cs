@@ -163,7 +163,9 @@ namespace SafeCP
 					{
 						Stream stream = node.OpenStream();
 						byte[] array = new byte[stream.Length];
-						stream.Read(array, 0, (int)stream.Length);
+						int offset = 0, count;
+						while (offset < array.Length && (count = stream.Read(array, offset, array.Length - offset)) > 0)
+							offset += count;
 						stream.Dispose();
 
 						stream = null;

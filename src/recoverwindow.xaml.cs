@@ -66,6 +66,7 @@ namespace SafeCP
 		private bool shutdownRequested;
 
 		private Mutex mutex;
+		private ManualResetEvent countingStarted = new ManualResetEvent(false);
 
 		internal RecoverWindow(DiskReader reader, bool startScan)
 		{
@@ -108,6 +109,7 @@ namespace SafeCP
 			// from the Start button, the copy worker waits here until counting releases it.
 			// Closing the window then blocks until whichever worker holds it has finished.
 			mutex.WaitOne();
+			countingStarted.Set();
 
 			try
 			{
@@ -123,7 +125,7 @@ namespace SafeCP
 				else
 				{
 					AddMessage(string.Format("Found {0} files [{1}]", filesCount, totalBytes.GetByteSizeText(false)));
-					Dispatcher.Invoke(new Action(() =>
+					Dispatcher.BeginInvoke(new Action(() =>
 					{
 					    if (this.startButton.IsEnabled)
 					    {
@@ -186,7 +188,10 @@ namespace SafeCP
 		private void CopyWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			// The copy worker acquires the mutex and releases it on its own thread. This is
-			// required because a Mutex is owned by the thread that acquired it.
+			// required because a Mutex is owned by the thread that acquired it. If counting was
+			// started, the copy worker first waits until counting holds the mutex.
+			if (countingWorker != null)
+				countingStarted.WaitOne();
 			mutex.WaitOne();
 
 			try
@@ -608,6 +613,9 @@ namespace SafeCP
 			{
 				destinationTextBox.Text = fbd.SelectedPath;
 			}
+
+			fbd.Dispose();
+			window32.ReleaseHandle();
 		}
 
 		private void StartButton_Click(object sender, RoutedEventArgs e)
@@ -866,18 +874,18 @@ namespace SafeCP
 			{
 				try
 				{
-					if (pendingMessages.Length > 0)
-					{
-						if (autoscrollCheckBox.IsChecked.HasValue && autoscrollCheckBox.IsChecked.Value)
-							messagesTextBox.ScrollToEnd();
-					}
+					messagesTextBox.AppendText(pendingMessages.ToString());
 				}
 				catch (Exception)
 				{
 				}
 				try
 				{
-					messagesTextBox.AppendText(pendingMessages.ToString());
+					if (pendingMessages.Length > 0)
+					{
+						if (autoscrollCheckBox.IsChecked.HasValue && autoscrollCheckBox.IsChecked.Value)
+							messagesTextBox.ScrollToEnd();
+					}
 				}
 				catch (Exception)
 				{
@@ -937,6 +945,8 @@ namespace SafeCP
 				mutex.WaitOne();
 				mutex.ReleaseMutex();
 			}
+
+			refreshTimer.Stop();
 		}
 
 		private void AutoscrollCheckBox_Checked(object sender, RoutedEventArgs e)

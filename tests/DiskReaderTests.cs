@@ -55,6 +55,10 @@ namespace SafeCP.Tests
                     nested.EnsureChildrenLoaded();
                     Assert.Equal(@"\" + root.Name + @"\adir\nested\deep.txt", Assert.Single(nested.Children).Path);
 
+                    // An unloaded folder keeps its expander in the folder tree.
+                    adir.EnsureChildrenUnloaded();
+                    Assert.Same(Node.PlaceholderNode, Assert.Single(adir.Directories));
+
                     var zeta = children[4];
                     Assert.Equal(1536, zeta.Length);
                     Assert.Equal("1.5 KB", zeta.LengthString);

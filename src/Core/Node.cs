@@ -369,6 +369,7 @@ namespace SafeCP.Core
                 Directories.Clear();
                 Files.Clear();
 
+                Directories.Add(PlaceholderNode); // Placeholder so to draw the expanding arrow
                 Children.Add(PlaceholderNode); // Placeholder so to draw the expanding arrow
 
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Children"));
