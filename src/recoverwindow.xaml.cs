@@ -12,7 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using SafeCP.Properties;
 using SafeCP.Core;
-using Win32 = NetFs.Win32;
+using Win32 = Alphaleonis.Win32;
 
 namespace SafeCP
 {
@@ -232,7 +232,7 @@ namespace SafeCP
 			// Leading and trailing slashes are trimmed so the raw path is joined under the
 			// destination instead of being treated as rooted. The source folder structure is
 			// rebuilt below the destination.
-			var targetPath = NetFs.Win32.Filesystem.Path.Combine(new string[] { destination, node.RawPath.Trim(new char[] { '/', '\\' }) });
+			var targetPath = Alphaleonis.Win32.Filesystem.Path.Combine(new string[] { destination, node.RawPath.Trim(new char[] { '/', '\\' }) });
 
 			if (node.IsDirectory)
 			{

@@ -1,5 +1,5 @@
 using System;
-using Win32 = NetFs.Win32;
+using Win32 = Alphaleonis.Win32;
 
 namespace SafeCP.Core
 {
