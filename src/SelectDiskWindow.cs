@@ -54,8 +54,7 @@ namespace SafeCP
 
 		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
-			PhysicalDisk selectedItem = mainComboBox.SelectedItem as PhysicalDisk;
-			SelectedDisk = selectedItem;
+			SelectedDisk = mainComboBox.SelectedItem as PhysicalDisk;
 			Close();
 		}
 
@@ -66,9 +65,9 @@ namespace SafeCP
 
 		private void MainComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			bool flag = mainComboBox.SelectedItem != null;
-			noSelectionElement.Visibility = ((!flag) ? Visibility.Visible : Visibility.Collapsed);
-			okButton.IsEnabled = flag;
+			bool hasSelection = mainComboBox.SelectedItem != null;
+			noSelectionElement.Visibility = ((!hasSelection) ? Visibility.Visible : Visibility.Collapsed);
+			okButton.IsEnabled = hasSelection;
 		}
 
 		private void RefreshButton_Click(object sender, RoutedEventArgs e)
@@ -86,19 +85,15 @@ namespace SafeCP
 
 		private void RefreshAutomountState()
 		{
-			bool? flag = AutomountHelper.IsAutomountEnabled();
-			if (flag.HasValue)
+			bool? isAutomountEnabled = AutomountHelper.IsAutomountEnabled();
+			if (isAutomountEnabled.HasValue)
 			{
-				bool valueOrDefault = flag.GetValueOrDefault();
-				if (valueOrDefault)
+				if (isAutomountEnabled.Value)
 				{
-					if (valueOrDefault)
-					{
-						automountTextBlock.Text = "Automount\nEnabled";
-						enableButton.IsEnabled = false;
-						disableButton.IsEnabled = true;
-						return;
-					}
+					automountTextBlock.Text = "Automount\nEnabled";
+					enableButton.IsEnabled = false;
+					disableButton.IsEnabled = true;
+					return;
 				}
 				else
 				{
