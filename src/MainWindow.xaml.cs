@@ -114,23 +114,20 @@ namespace SafeCP
 
 		private void UpdateCanSaveSelected()
 		{
-			bool flag = false;
+			bool hasCheckedNodes = false;
 			if (Reader != null && Reader.Roots != null)
 			{
 				foreach (Node root in Reader.Roots)
 				{
 					if (!root.IsChecked.HasValue || root.IsChecked.Value)
 					{
-						flag = true;
-						if (flag)
-						{
-							break;
-						}
+						hasCheckedNodes = true;
+						break;
 					}
 				}
 			}
-			discoverButton.IsEnabled = flag;
-			recoverButton.IsEnabled = flag;
+			discoverButton.IsEnabled = hasCheckedNodes;
+			recoverButton.IsEnabled = hasCheckedNodes;
 		}
 
 		private void DiscoverButton_Click(object sender, RoutedEventArgs e)
@@ -162,15 +159,15 @@ namespace SafeCP
 					if (node.IsFileImage)
 					{
 						Stream stream = node.OpenStream();
-						byte[] array = new byte[stream.Length];
+						byte[] bytes = new byte[stream.Length];
 						int offset = 0, count;
-						while (offset < array.Length && (count = stream.Read(array, offset, array.Length - offset)) > 0)
+						while (offset < bytes.Length && (count = stream.Read(bytes, offset, bytes.Length - offset)) > 0)
 							offset += count;
 						stream.Dispose();
 
 						stream = null;
 
-						ImageWindow imageWindow = new ImageWindow(node.Name, array);
+						ImageWindow imageWindow = new ImageWindow(node.Name, bytes);
 						imageWindow.Owner = this;
 						imageWindow.ShowDialog();
 					}
