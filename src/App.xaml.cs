@@ -17,8 +17,8 @@ namespace SafeCP
 	{
 		public App()
 		{
-			bool flag = new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
-			if (!flag)
+			bool isAdministrator = new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
+			if (!isAdministrator)
 			{
 				Process currentProcess = Process.GetCurrentProcess();
 				ProcessStartInfo startInfo = new ProcessStartInfo
@@ -54,17 +54,17 @@ namespace SafeCP
 			{
 				ShowException(e.Exception);
 			}
-			catch (Exception value)
+			catch (Exception ex)
 			{
-				MessageBox.Show(value.ToString(), "Program Exception");
+				MessageBox.Show(ex.ToString(), "Program Exception");
 			}
 			try
 			{
 				e.Handled = true;
 			}
-			catch (Exception value2)
+			catch (Exception ex)
 			{
-				MessageBox.Show(value2.ToString(), "Program Exception");
+				MessageBox.Show(ex.ToString(), "Program Exception");
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace SafeCP
 			{
 				Assembly entryAssembly = Assembly.GetEntryAssembly();
 				Version version = entryAssembly.GetName().Version;
-				long ticks = version.Build * 864000000000L + version.Revision * 20000000L;
+				long ticks = version.Build * TimeSpan.TicksPerDay + version.Revision * 20000000L;
 				DateTime dateTime = new DateTime(2000, 1, 1).AddTicks(ticks);
 				return $"(v{version.Major}.{version.Minor} {dateTime.Year}-{dateTime.Month:00}-{dateTime.Day})";
 			}
@@ -96,15 +96,15 @@ namespace SafeCP
 						exceptionWindow.Owner = Current.MainWindow;
 						exceptionWindow.ShowDialog();
 					}
-					catch (Exception value)
+					catch (Exception ex)
 					{
-						MessageBox.Show(value.ToString(), "Program Exception");
+						MessageBox.Show(ex.ToString(), "Program Exception");
 					}
 				});
 			}
-			catch (Exception value)
+			catch (Exception ex)
 			{
-				MessageBox.Show(value.ToString(), "Program Exception");
+				MessageBox.Show(ex.ToString(), "Program Exception");
 			}
 		}
 
