@@ -305,15 +305,15 @@ namespace SafeCP.Core
                 {
                     // The root opens the file system's root directory. Other folders are reopened
                     // by address, parent path and name.
-                    LibFs.TskDirectoryEntry obj = IsRoot ? FileSystem.OpenRootDirectory() : FileSystem.OpenDirectory(Directory.Address, Parent.RawPath, Directory.Name);
+                    LibFs.TskDirectoryEntry directory = IsRoot ? FileSystem.OpenRootDirectory() : FileSystem.OpenDirectory(Directory.Address, Parent.RawPath, Directory.Name);
                     // If the folder cannot be opened, the placeholder stays, but the node still
                     // counts as loaded, so no retry happens until it is unloaded.
-                    if (obj != null)
+                    if (directory != null)
                     {                   
                         var directories = new List<Node>();
                         LibFs.TskDirectoryEntry[] rawDirectories;
                         LibFs.TskFileEntry[] rawFiles;
-                        obj.GetEntries(out rawDirectories, out rawFiles);
+                        directory.GetEntries(out rawDirectories, out rawFiles);
                         
                         foreach (var rawDirectory in rawDirectories)
                         {
