@@ -41,7 +41,7 @@ namespace SafeCP
 		private string presentedFileText = "";
 
 		private double currentFileProgress;
-		private DateTime? currentFileDatum;
+		private DateTime? currentFileStartTime;
 		
 		/// <summary>
 		/// Starting at -1 makes the first refresh always write the counts, including zero.
@@ -425,7 +425,7 @@ namespace SafeCP
 
 			long position = 0;
 
-			currentFileDatum = DateTime.Now;
+			currentFileStartTime = DateTime.Now;
 			currentFileProgress = 0;
 
 			// The loop stops early on a read error, a write error, a zero-byte read or a shutdown
@@ -433,17 +433,17 @@ namespace SafeCP
 			// size check.
 			while (position < reader.Length)
 			{
-				var read = (int)Math.Min(buffer.Length, reader.Length - position);
-				int ok = 0;
+				var bytesToRead = (int)Math.Min(buffer.Length, reader.Length - position);
+				int bytesRead = 0;
 
 				try
 				{
-					ok = reader.Read(buffer, 0, read);
+					bytesRead = reader.Read(buffer, 0, bytesToRead);
 
 					// A zero-length read before the expected end would otherwise spin forever.
 					// Raising a shutdown here also ends the loop and leaves a truncated file
 					// behind.
-					if (ok <= 0 || shutdownRequested)
+					if (bytesRead <= 0 || shutdownRequested)
 						throw new Exception();
 				}
 				catch (Exception)
@@ -454,11 +454,11 @@ namespace SafeCP
 
 				try
 				{
-					writer.Write(buffer, 0, ok);
+					writer.Write(buffer, 0, bytesRead);
 
-					position += ok;
-					totalTransferBytes += ok;
-					totalProcessedBytes += ok;
+					position += bytesRead;
+					totalTransferBytes += bytesRead;
+					totalProcessedBytes += bytesRead;
 				}
 				catch (Exception)
 				{
@@ -566,7 +566,7 @@ namespace SafeCP
 			if (timestampErrors.Count > 0)
 				AddMessage("Error setting timestamps: " + string.Join("|", timestampErrors.ToArray()), node);
 
-			currentFileDatum = null;
+			currentFileStartTime = null;
 			currentFileProgress = 0;
 		}
 
@@ -858,9 +858,9 @@ namespace SafeCP
 				try
 				{
 					// The file bar moves only once a file has been copying for more than 0.25 s,
-					// so short files do not make it flicker. A null datum means no file is in
+					// so short files do not make it flicker. A null start time means no file is in
 					// progress, and the bar takes the reset value of 0.
-					if (currentFileDatum == null || (DateTime.Now - currentFileDatum.Value).TotalSeconds > 0.25)
+					if (currentFileStartTime == null || (DateTime.Now - currentFileStartTime.Value).TotalSeconds > 0.25)
 					{
 						this.fileProgressBar.Value = currentFileProgress;
 					}
